@@ -64,19 +64,19 @@ public class CWeatherServer
         {
             case "laender":
                 foreach (XElement _land in myData.Elements("land"))
-                    _root.Add(copy(_land, "land", "landname", "iso2lc"));
+                    _root.Add(copy(_land, "landname", "iso2lc"));
                 break;
             case "wetterstationen":
                 string _cityCode = _form["citycode"] ?? "";
                 foreach (XElement _ort in myData.Elements("land").Where(l => (string)l.Attribute("iso2lc") == _form["land"]).Elements("ort"))
                     if (_cityCode.StartsWith((string)_ort.Attribute("plz")))
-                        _root.Add(copy(_ort, "ort", "ortsname", "ort_id"));
+                        _root.Add(copy(_ort, "ortsname", "ort_id"));
                 break;
             case "wettervorhersage":
                 DateTime _date = DateTime.Today;
                 foreach (XElement _tag in myData.Descendants("ort").Where(o => (string)o.Attribute("ort_id") == _form["ort_id"]).Elements("tag"))
                 {
-                    XElement _day = copy(_tag, "tag", "tmax", "tmin", "vmtext", "nmtext", "abtext", "vmws", "nmws", "abws");
+                    XElement _day = copy(_tag, "tmax", "tmin", "vmtext", "nmtext", "abtext", "vmws", "nmws", "abws");
                     _day.AddFirst(new XElement("datum", _date.ToString("yyyy-MM-dd")), new XElement("wochentag", myWeekdays[(int)_date.DayOfWeek]));
                     _root.Add(_day);
                     _date = _date.AddDays(1);
@@ -87,10 +87,10 @@ public class CWeatherServer
     }
 
     /// <summary>
-    /// The element _name with one child element a field, its text taken from the data's attribute of that name.
+    /// A copy of the data's element with one child element a field, its text taken from the data's attribute of that name.
     /// </summary>
-    private static XElement copy(XElement _data, string _name, params string[] _fields)
+    private static XElement copy(XElement _data, params string[] _fields)
     {
-        return new XElement(_name, _fields.Select(f => new XElement(f, (string)_data.Attribute(f))));
+        return new XElement(_data.Name, _fields.Select(f => new XElement(f, (string)_data.Attribute(f))));
     }
 }
