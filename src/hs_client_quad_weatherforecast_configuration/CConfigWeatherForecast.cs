@@ -326,7 +326,7 @@ namespace hs_client_quad_weatherforecast
             {
                 myCountries = myWeatherRequest.GetCountries("de");
                 CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(DispatcherPriority.Normal, new dlgOnRefreshDisplay(onRefreshCountries));
-                // then request for station names, using the first one on the list
+                // then request for station names, using the configured one, else the first one on the list
                 myStations = myWeatherRequest.GetStations("de", myCountryID.ToLower(), myCityCode);
                 CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(DispatcherPriority.Normal, new dlgOnRefreshDisplay(onRefreshStations));
             }
@@ -339,7 +339,7 @@ namespace hs_client_quad_weatherforecast
         private void onRefreshCountries()
         {
             if( myCountries  != null && myCountries.CountryList.Count > 0)
-                this.UpdateCountryField(0);
+                this.UpdateCountryField(Math.Max(0, myCountries.CountryList.FindIndex(_c => _c.IsoCode == myCountryID)));
         }
         private void onRefreshStations()
         {
