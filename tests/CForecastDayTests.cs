@@ -23,7 +23,7 @@ public class CForecastDayTests
         Assert.Equal(7d, _day.TempMax);
         Assert.Equal(-2d, _day.TempMin);
         Assert.Equal(new[] { "Nebel", "sonnig", "klar", "45", "0", "1" },
-            new[] { _day.MornigText, _day.AfternoonText, _day.EveningText, _day.MorningID, _day.AfternoonID, _day.EveningID });
+            new[] { _day.MorningText, _day.AfternoonText, _day.EveningText, _day.MorningID, _day.AfternoonID, _day.EveningID });
     }
 
     [Fact]

@@ -452,10 +452,10 @@ namespace hs_client_quad_weatherforecast
 
     private void RequestWeather()
     {
-      String theCountryID = "de";
+      String theLanguage = "de";
       if (myWeatherRequest != null)
       {
-        forecast = myWeatherRequest.GetForecast(theCountryID, myStationID);
+        forecast = myWeatherRequest.GetForecast(theLanguage, myStationID);
         CQuadEnvironment._item.mainCanvas.Dispatcher.Invoke(DispatcherPriority.Normal, new dlgOnRefreshDisplay(onRefreshDisplay));
       }
     }

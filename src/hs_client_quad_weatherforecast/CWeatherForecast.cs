@@ -132,7 +132,7 @@ namespace hs_client_quad_weatherforecast
         public DateTime Date;
         public double TempMin;
         public double TempMax;
-        public string MornigText = "";
+        public string MorningText = "";
         public string AfternoonText = "";
         public string EveningText = "";
         public string MorningID = "";
@@ -179,7 +179,7 @@ namespace hs_client_quad_weatherforecast
                                 case "tmin": 
                                     tmp = _xml.ReadString(); 
                                     if (tmp != null) TempMin = Double.Parse(tmp); break;
-                                case "vmtext": MornigText = _xml.ReadString(); break;
+                                case "vmtext": MorningText = _xml.ReadString(); break;
                                 case "nmtext": AfternoonText = _xml.ReadString(); break;
                                 case "abtext": EveningText = _xml.ReadString(); break;
                                 case "vmws": MorningID = _xml.ReadString(); break;
