@@ -346,7 +346,6 @@ namespace hs_client_quad_weatherforecast
           for (int i = 0; i < myForecastDayCount; i++)
           {
             CForecastFrame forecastframe = new CForecastFrame(myForecastframeData);
-            forecastframe = new CForecastFrame(myForecastframeData);
             forecastframe.Width = myDisplay.Width;
             forecastframe.Height = myDisplay.Height / 3;
             forecastframe.SetValue(Canvas.LeftProperty, (double)0);
@@ -507,8 +506,8 @@ namespace hs_client_quad_weatherforecast
             forecastFrame.TempMin._text = forecast.DayList[ptr].TempMin.ToString("0") + " °C";
           }
           else {
-            forecastFrame.TempMax._text = ((((forecast.DayList[ptr].TempMax * 9d / 5d) + 32d))).ToString("0") + " °F";
-            forecastFrame.TempMin._text = ((((forecast.DayList[ptr].TempMin * 9d / 5d) + 32d))).ToString("0") + " °F";
+            forecastFrame.TempMax._text = (forecast.DayList[ptr].TempMax * 9d / 5d + 32d).ToString("0") + " °F";
+            forecastFrame.TempMin._text = (forecast.DayList[ptr].TempMin * 9d / 5d + 32d).ToString("0") + " °F";
           }
           forecastFrame.ForecastIcon._icon = "1-3_" + myIconSet + forecast.DayList[ptr].AfternoonID + ".xaml";
         }

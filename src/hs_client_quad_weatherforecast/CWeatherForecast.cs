@@ -264,8 +264,7 @@ namespace hs_client_quad_weatherforecast
                                 break;
                             if (_xml.NodeType == System.Xml.XmlNodeType.Element)
                             {
-                                string _name = _xml.Name;
-                                switch (_name)
+                                switch (_xml.Name)
                                 {
                                     case "land":
                                         _countries.Append(_xml);
@@ -318,8 +317,7 @@ namespace hs_client_quad_weatherforecast
                                 break;
                             if (_xml.NodeType == System.Xml.XmlNodeType.Element)
                             {
-                                string _name = _xml.Name;
-                                switch (_name)
+                                switch (_xml.Name)
                                 {
                                     case "ort":
                                         _stations.Append(_xml);
@@ -372,8 +370,7 @@ namespace hs_client_quad_weatherforecast
                                 break;
                             if (_xml.NodeType == System.Xml.XmlNodeType.Element)
                             {
-                                string _name = _xml.Name;
-                                switch (_name)
+                                switch (_xml.Name)
                                 {
                                     case "tag":
                                         _forecast.Append(_xml);

@@ -352,8 +352,7 @@ namespace hs_client_quad_weatherforecast
                 }
                 else
                 {
-                    string _txt = CTranslate.translate("#NO_STATIONS");
-                    fldStation._value = _txt;
+                    fldStation._value = CTranslate.translate("#NO_STATIONS");
                     // disable the next buttons, because there aren't any more entries in the list
                     clickNextStation._secState = true;
                     clickPrevStation._secState = true;
@@ -367,7 +366,7 @@ namespace hs_client_quad_weatherforecast
             myCountryID = myCountries.CountryList[_n].IsoCode;
             fldCountry._value = myCountry;
             clickPrevCountry._secState = _n <= 0;
-            clickNextCountry._secState = (myCountries.CountryList.Count <= 0 || _n >= myCountries.CountryList.Count - 1 ? true : false);
+            clickNextCountry._secState = (myCountries.CountryList.Count <= 0 || _n >= myCountries.CountryList.Count - 1);
         }
 
         private void onRequestCountryClick()
@@ -397,7 +396,7 @@ namespace hs_client_quad_weatherforecast
             myStationID = myStations.StationList[_n].ID;
             fldStation._value = myStation;
             clickPrevStation._secState = _n <= 0;
-            clickNextStation._secState = (myStations.StationList.Count <= 0 || _n >= myStations.StationList.Count - 1 ? true : false);
+            clickNextStation._secState = (myStations.StationList.Count <= 0 || _n >= myStations.StationList.Count - 1);
         }
 
         private void onRequestStationClick()
@@ -412,8 +411,7 @@ namespace hs_client_quad_weatherforecast
             }
             else
             {
-                string _txt = CTranslate.translate("#NO_STATIONS");
-                fldStation._value = _txt;
+                fldStation._value = CTranslate.translate("#NO_STATIONS");
                 // disable the next buttons, because there aren't any more entries in the list
                 clickNextStation._secState = true;
                 clickPrevStation._secState = true;
