@@ -489,7 +489,7 @@ namespace hs_client_quad_weatherforecast
         try
         {
           // fix string cast of current culture localized datetime
-          // because the localized string contains a comma e.g. "TANTOSHIドニー, 2012年11月24日"
+          // because the localized string contains a comma e.g. "Samstag, 24. November 2012"
           // --------------------------------------------------------------------------------------------
           CultureInfo locale = Thread.CurrentThread.CurrentCulture;
           forecastInfo = forecast.DayList[ptr].Date.ToString("D", locale);

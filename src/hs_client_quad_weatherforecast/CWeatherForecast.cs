@@ -167,7 +167,7 @@ namespace hs_client_quad_weatherforecast
                                         {
                                             Date = DateTime.ParseExact(tmp, "yyyy-MM-dd", null);
                                         }
-                                        catch { ;
+                                        catch {
                                         }
                                     }
 
@@ -224,7 +224,7 @@ namespace hs_client_quad_weatherforecast
         private string myMacAddress;
 
         #endregion
-        #region Public comands ######################################################################
+        #region Public commands ######################################################################
 
         public CWeatherRequest(string server, string macAddress) 
         {
